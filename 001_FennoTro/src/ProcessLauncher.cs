@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Reflection;
 using System.IO;
+using Debug = EVVOVANTools.Debug;
 
 namespace FennoTro
 {

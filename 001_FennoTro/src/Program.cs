@@ -78,9 +78,8 @@ namespace FennoTro
             foreach (string key in row.Keys)
             {
                 string son=row[key];
-                // Backslashes are doubled before quotes are doubled, so a quote is never read as
-                // escaped by a backslash. For example, a\'b becomes a\\''b.
-                son = son.Replace("\\", "\\\\");
+                // Quotes are doubled; a backslash is an ordinary character in the target's SQL and
+                // stays as it is. For example, a\'b becomes a\''b.
                 son = son.Replace("'", "''");
                 values.Add(son);
             }

@@ -114,7 +114,7 @@ namespace FennoTro
 
         public String getVersionDirectory(double version)
         {
-            return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Path.DirectorySeparatorChar + Config.get("Application", "versionDirectorys", this.versionDirectory) + version.ToString() + Path.DirectorySeparatorChar;
+            return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Path.DirectorySeparatorChar + Config.get("Application", "versionDirectory", this.versionDirectory) + version.ToString() + Path.DirectorySeparatorChar;
         }
 
         public String getVersionDirectory()

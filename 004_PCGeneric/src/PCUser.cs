@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PCGeneric.Quote;
 using EVVOVANTools;
-using EVVOVANTools.SQL;
 using PCGeneric.QuotePackages;
 using EvviLia;
 using EvviLia.BrilavelService;
@@ -170,7 +169,7 @@ namespace PCGeneric
         protected void updateConfigFile(ConfigInstance instance, ConfigData data)
         {
             // Must stay in the same pattern that getConfig parses back.
-            instance.set("File", "lastUpdated", DateTime.Now.ToString("dd/MM/yy HH:mm:ss"));          // IMPORTANT: FORMAT MUST be "dd/MM/yy HH:mm:ss"
+            instance.set("File", "lastUpdated", DateTime.Now.ToString("dd/MM/yy HH:mm:ss", new CultureInfo("en-US")));          // IMPORTANT: FORMAT MUST be "dd/MM/yy HH:mm:ss"
             instance.set("Config", "ConfigID", data.ConfigID);
             instance.set("Config", "ConfigPath", data.ConfigPath);
             instance.set("Config", "ConfigPeakStart", data.ConfigPeakStart);
@@ -246,6 +245,7 @@ namespace PCGeneric
                     case 17: try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.CQProcessor(hash, databasePath, configData.ReserveSetting1, configData.ReserveSetting2, configData.ReserveSetting3, maxImages); break;
                     default: filterPattern = configData.ReserveSetting1; try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.PPGProcessor(hash, databasePath, imagesPath, maxImages); break;
                 }
+                updateServiceRunnerConfig(configData);
             }
             catch (Exception ex)
             {
@@ -261,7 +261,7 @@ namespace PCGeneric
         /// </summary>
         protected bool doProcessOrders()
         {
-            return true;
+            return !(processor is XMLProcessor);
         }
 
         

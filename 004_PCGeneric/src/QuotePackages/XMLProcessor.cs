@@ -9,7 +9,6 @@ using EvviLia.BrilavelService;
 using System.IO;
 using PCGeneric.QuotePackages.QP;
 using PCGeneric.QuotePackages.VQSIGEN;
-using CoreLib;
 
 
 namespace PCGeneric.QuotePackages
