@@ -34,7 +34,7 @@ namespace StandIns
                     return latest.ToString();
                 case "getVersionFiles":
                     List<string> lines = new List<string>();
-                    foreach (string file in Directory.GetFiles(versionFolder, "*", SearchOption.AllDirectories))
+                    foreach (string file in Directory.GetFiles(versionFolder))
                         lines.Add(file.Substring(versionFolder.Length) + "|" + EVVOVANTools.MD5.getMD5HashOfFile(file));
                     return String.Join("\n", lines.ToArray());
                 case "getVersionFile":

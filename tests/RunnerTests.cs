@@ -1,0 +1,132 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using EVVOVANTools;
+using FennoTro;
+using Xunit;
+
+namespace Tests
+{
+    public class RunnerTests
+    {
+        class CountingRunner : Runner
+        {
+            public CountingRunner(string pipe) : base(pipe) { }
+            public int count { get { return actions.Count; } }
+        }
+
+        class CheckedUpdate : Update
+        {
+            public CheckedUpdate() : base(null) { }
+            public bool download(double version, string file, string md5) { return downloadFile(version, file, md5); }
+        }
+
+        static string patcherLog()
+        {
+            string log = Env.dir + "ConfigPatcher.log";
+            return File.Exists(log) ? File.ReadAllText(log) : "";
+        }
+
+        [Fact]
+        public void RunnerSetsUpEachKindOfActionFromItsIniAndPicksUpEdits()
+        {
+            File.Delete(Env.dir + "ConfigPatcher.log");
+            Env.config("");
+            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Every\nprogram2=Cron\nprogram3=Keep\n"
+                + "[Every]\nexec=ConfigPatcher.exe\nargs=every\neveryNSeconds=1\n"
+                + "[Cron]\nexec=ConfigPatcher.exe\nargs=cron\ncron=* * * * *\n"
+                + "[Keep]\nexec=ConfigPatcher.exe\nargs=keep\nkeepRunning=1\n");
+            CountingRunner runner = new CountingRunner(Env.dir + "actions.pipe");
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < 12 && !patcherLog().Contains("keep"))
+            {
+                runner.processActions();
+                Thread.Sleep(200);
+            }
+            Assert.Equal(3, runner.count);
+
+            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Every\n[Every]\nexec=ConfigPatcher.exe\neveryNSeconds=1\n");
+            runner.processActions();
+            Assert.Equal(1, runner.count);
+            runner.stop();
+
+            string log = patcherLog();
+            Assert.Contains("ran every", log);
+            Assert.Contains("ran cron", log);
+            Assert.Contains("ran ConfigPatcher.exe.pipe keep", log);
+        }
+
+        [Fact]
+        public void PipeCommandedRunnerPatchesAndEndsOnKill()
+        {
+            File.Delete(Env.dir + "ConfigPatcher.log");
+            Env.config("[Application]\nsleepInterval=50\n");
+            Pipe pipe = new Pipe(Env.dir + "runner.pipe");
+            pipe.delete();
+            Thread thread = new Thread(new Runner(Env.dir + "runner.pipe").run);
+            thread.Start();
+            pipe.write("patch");
+            pipe.write("kill");
+            Assert.True(thread.Join(20000));
+            Assert.Contains("ConfigPatcher ran", patcherLog());
+        }
+
+        [Fact]
+        public void ProcessLauncherStartsAndStopsTheRunnerOfTheCurrentVersion()
+        {
+            string programs = Env.folder("programs0");
+            foreach (string file in new[] { "ServiceRunner.exe", "FennoTro.dll", "EVVOVANTools.dll", "EVVOVANDatabase.dll", "Newtonsoft.Json.dll" })
+                File.Copy(Env.dir + file, programs + file);
+            File.WriteAllText(programs + "ServiceRunner.ini", "[Application]\nsleepInterval=100\n");
+            File.WriteAllText(Env.dir + "program.ver", "0");
+            Env.config("[Update]\nsleepInterval=100\n");
+
+            ProcessLauncher launcher = new ProcessLauncher();
+            launcher.start();
+            Thread.Sleep(3000);
+            Assert.True(launcher.isRunning());
+            launcher.stop();
+            Assert.False(launcher.isRunning());
+            Assert.False(File.Exists(programs + "ServiceRunner.lock"));
+        }
+
+        [Fact]
+        public void UpdateDownloadsTheLatestVersionAndSwitchesToIt()
+        {
+            Env.folder("versions");
+            string version = Env.folder("versions/1");
+            File.WriteAllText(version + "ServiceRunner.ini", "[Application]\n");
+            File.WriteAllText(version + "data.txt", "data");
+            Env.folder("programs1");
+            File.WriteAllText(Env.dir + "program.ver", "0");
+            Env.config("[Application]\nupdateUrl=http://127.0.0.1:" + Env.updatePort + "/\n[Update]\nsleepInterval=0\n");
+
+            Update update = new Update(null);
+            update.stop();
+            update.process();
+
+            Assert.Equal(1.0, update.getVersion());
+            Assert.Equal("data", File.ReadAllText(Env.dir + "programs1/data.txt"));
+            Assert.True(update.hasRunOnce());
+        }
+
+        [Fact]
+        public void UpdateRefusesABadMD5AndFilesOutsideTheVersionFolder()
+        {
+            string version = Env.folder("versions/2");
+            File.WriteAllText(version + "good.txt", "good");
+            File.WriteAllText(Env.dir + "versions/outside.txt", "outside");
+            Env.folder("programs2");
+            Env.config("[Application]\nupdateUrl=http://127.0.0.1:" + Env.updatePort + "/\n");
+
+            CheckedUpdate update = new CheckedUpdate();
+            Assert.False(update.download(2, "good.txt", "00000000000000000000000000000000"));
+            Assert.False(File.Exists(Env.dir + "programs2/good.txt"));
+            Assert.False(update.download(2, "../outside.txt", MD5.getMD5Hash("outside")));
+            Assert.True(update.download(2, "good.txt", MD5.getMD5Hash("good")));
+            Directory.Delete(version, true);
+        }
+    }
+}
