@@ -34,28 +34,28 @@ namespace Tests
         {
             File.Delete(Env.dir + "ConfigPatcher.log");
             Env.config("");
-            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Every\nprogram2=Cron\nprogram3=Keep\n"
-                + "[Every]\nexec=ConfigPatcher.exe\nargs=every\neveryNSeconds=1\n"
-                + "[Cron]\nexec=ConfigPatcher.exe\nargs=cron\ncron=* * * * *\n"
-                + "[Keep]\nexec=ConfigPatcher.exe\nargs=keep\nkeepRunning=1\n");
+            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Every\nprogram2=Cron\n"
+                + "[Every]\nexec=ConfigPatcher.exe\nargs=every\neveryNSeconds=1\n[Cron]\nexec=ConfigPatcher.exe\nargs=cron\ncron=* * * * *\n");
             CountingRunner runner = new CountingRunner(Env.dir + "actions.pipe");
-            Stopwatch watch = Stopwatch.StartNew();
-            while (watch.Elapsed.TotalSeconds < 12 && !patcherLog().Contains("keep"))
-            {
-                runner.processActions();
-                Thread.Sleep(200);
-            }
-            Assert.Equal(3, runner.count);
+            runUntil(runner, "ran every");
+            Assert.Equal(2, runner.count);
 
-            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Every\n[Every]\nexec=ConfigPatcher.exe\neveryNSeconds=1\n");
-            runner.processActions();
+            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Keep\n[Keep]\nexec=ConfigPatcher.exe\nargs=keep\nkeepRunning=1\n");
+            runUntil(runner, "ran ConfigPatcher.exe.pipe keep");
             Assert.Equal(1, runner.count);
             runner.stop();
+            Assert.Contains("ran cron", patcherLog());
+        }
 
-            string log = patcherLog();
-            Assert.Contains("ran every", log);
-            Assert.Contains("ran cron", log);
-            Assert.Contains("ran ConfigPatcher.exe.pipe keep", log);
+        static void runUntil(Runner runner, string logged)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < 15 && !patcherLog().Contains(logged))
+            {
+                runner.processActions();
+                Thread.Sleep(100);
+            }
+            Assert.Contains(logged, patcherLog());
         }
 
         [Fact]

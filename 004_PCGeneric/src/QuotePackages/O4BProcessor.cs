@@ -588,7 +588,7 @@ null, '{5}');";
             {
                 invoiceDateField = "'{16}'";
                 // Expected format: 2011-01-25 
-                invoiceDate = DateTime.Parse(invoiceDate).ToString("yyyy-MM-dd");
+                invoiceDate = DateTime.ParseExact(invoiceDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
             }
             else
                 invoiceDate = "NULL";
