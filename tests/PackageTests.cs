@@ -87,7 +87,8 @@ namespace Tests
             Assert.Equal("CLIP", row(qtet, "SELECT Desp FROM qtet WHERE LnSeq = 3")["Desp"]);
             Assert.Contains(record, line => line.Contains("updateNewItemLineNo [\"AQ1\",\"D3\",\"3\"]"));
             Assert.Equal("502", row(new MSAccessDatabase(folder + "aqesttot.mdb"), "SELECT EAmt_Parts FROM QteTotal")["EAmt_Parts"]);
-            Assert.Equal(2, record.Count(line => line.Contains("setQuotePackageStatusFlag")));
+            Assert.Contains(record, line => line.Contains("setQuotePackageStatusFlag") && line.Contains("\\\"poID\\\":\\\"P1\\\""));
+            Assert.Contains(record, line => line.Contains("setQuotePackageStatusFlag") && line.Contains("\\\"draftItemId\\\":\\\"D3\\\""));
         }
 
         [Fact]
