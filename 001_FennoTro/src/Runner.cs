@@ -29,6 +29,8 @@ namespace FennoTro
         public Runner()
         {
             this.usePipe = false;
+
+            this.actions = new List<BaseAction>();
         }
 
         public Runner(String communicationFilename)
