@@ -29,7 +29,7 @@ namespace EVVOVANDatabase
         /// <summary>
         /// "SELECT TOP n ..." becomes "SELECT ... LIMIT n"; any other query is left as it is.
         /// </summary>
-        public static String rewriteTop(String query)
+        protected static String rewriteTop(String query)
         {
             Match top = Regex.Match(query, @"^\s*select\s+top\s+(\d+)\s+", RegexOptions.IgnoreCase);
             if (!top.Success) return query;
