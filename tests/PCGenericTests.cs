@@ -39,6 +39,7 @@ namespace Tests
             Env.jpg(folder + "images/Q1_1.jpg", 40, 30);
             Env.jpg(folder + "images/Q1_2.jpg", 40, 30);
             Env.jpg(folder + "images/Q2_1.jpg", 40, 30);
+            Env.jpg(folder + "images/Q11_1.jpg", 40, 30);
             string detail = "{\\\"accountCode\\\":\\\"AC1\\\",\\\"supplierQuoteNr\\\":\\\"SQ1\\\",\\\"itemType\\\":\\\"AftM\\\",\\\"partDescn\\\":\\\"";
             Env.client(hash, config(configId, folder + "ppg.mdb", "\"ReserveSetting2\":\"" + folder + "images\","), null,
                 "{\"Q1\":{\"POHeaderLines_V2\":[{\"poID\":\"77\",\"poNumber\":\"PO-77\",\"poDate\":\"2026-12-01\",\"quoteNr\":\"Q1\",\"isCredit\":\"0\",\"clientName\":\"Parts Co\"}],"

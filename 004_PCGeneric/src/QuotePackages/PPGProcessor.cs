@@ -99,7 +99,7 @@ namespace PCGeneric.QuotePackages
 
         public override string getFileFilter(BaseQuote quote)
         {
-            return quote.getQuoteNumber() + "*";
+            return quote.getQuoteNumber() + "_*";
         }
 
         protected string getOrderState(PurchaseOrderHeader_V2 header, PurchaseOrderData_V2 dataLine)
