@@ -52,6 +52,7 @@ namespace EVVOVANDatabase
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 Object value = reader.GetValue(i);
+                if (value is Single) value = reader.GetDouble(i);
                 row[reader.GetName(i)] = value is DBNull ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             return row;
