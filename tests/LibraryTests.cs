@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using EVVOVANTools;
 using Xunit;
 
@@ -34,6 +37,7 @@ namespace Tests
             Assert.False(cron.isTriggered());
             Assert.False(Cron.parse(((now.Minute + 30) % 60) + " * * * *").isTriggered());
             Assert.Throws<FormatException>(() => Cron.parse("* * *"));
+            Assert.Throws<FormatException>(() => Cron.parse("*/0 * * * *"));
         }
 
         [Fact]
@@ -49,6 +53,25 @@ namespace Tests
             Assert.Equal("", pipe.read());
             pipe.delete();
             Assert.False(File.Exists(Env.dir + "order.pipe"));
+        }
+
+        [Fact]
+        public void PipeKeepsEveryLineThatAnotherProcessWritesWhileItIsRead()
+        {
+            Pipe pipe = new Pipe(Env.dir + "process.pipe");
+            pipe.delete();
+            ProcessStartInfo info = new ProcessStartInfo("csharp", "-r:" + Env.dir + "EVVOVANTools.dll -e 'var pipe = new EVVOVANTools.Pipe(\"" + Env.dir
+                + "process.pipe\"); for (int i = 0; i < 1000; i++) pipe.write(i.ToString());'") { UseShellExecute = false };
+            Process writer = Process.Start(info);
+            List<string> lines = new List<string>();
+            while (true)
+            {
+                bool exited = writer.HasExited;
+                string line = pipe.read();
+                if (line != "") lines.Add(line);
+                else if (exited) break;
+            }
+            Assert.Equal(Enumerable.Range(0, 1000).Select(i => i.ToString()), lines);
         }
 
         [Fact]

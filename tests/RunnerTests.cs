@@ -34,7 +34,7 @@ namespace Tests
         {
             File.Delete(Env.dir + "ConfigPatcher.log");
             Env.config("");
-            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Every\nprogram2=Cron\n"
+            File.WriteAllText(Env.dir + "xunit.console.ini", "[Application]\nprogram1=Bad\nprogram2=Every\nprogram3=Cron\n[Bad]\nexec=ConfigPatcher.exe\ncron=* * *\n"
                 + "[Every]\nexec=ConfigPatcher.exe\nargs=every\neveryNSeconds=1\n[Cron]\nexec=ConfigPatcher.exe\nargs=cron\ncron=* * * * *\n");
             CountingRunner runner = new CountingRunner(Env.dir + "actions.pipe");
             runUntil(runner, "ran every");

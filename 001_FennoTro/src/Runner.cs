@@ -194,7 +194,14 @@ namespace FennoTro
                     String cron = EVVOVANTools.Config.get(section, "cron", "* * * * *");
                     EVVOVANTools.Debug.writeLine("Cron: " + cron, EVVOVANTools.ErrorLevel.verbose);
 
-                    this.actions.Add(new CronAction(exec, args, cron));
+                    try
+                    {
+                        this.actions.Add(new CronAction(exec, args, cron));
+                    }
+                    catch (Exception e)
+                    {
+                        EVVOVANTools.Debug.writeLine("Program: " + key + " has a bad cron line and will not run: " + e.Message, EVVOVANTools.ErrorLevel.Error);
+                    }
 
                     continue;
                 }

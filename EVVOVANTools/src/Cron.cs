@@ -30,6 +30,7 @@ namespace EVVOVANTools
                 {
                     String[] stepParts = item.Split('/');
                     int step = stepParts.Length > 1 ? Int32.Parse(stepParts[1]) : 1;
+                    if (step < 1) throw new FormatException("Cron step must be at least 1: '" + text + "'");
                     int from = minimum[i], to = maximum[i];
                     if (stepParts[0] != "*")
                     {

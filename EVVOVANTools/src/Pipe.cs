@@ -18,18 +18,23 @@ namespace EVVOVANTools
         }
 
         /// <summary>
-        /// Opens the file for this process alone, waiting while another process holds it.
+        /// Opens the file for this process alone, waiting while another process holds it. The lock on
+        /// its first byte keeps other processes out where the share mode alone does not (Mono).
         /// </summary>
         protected FileStream open()
         {
             for (int attempt = 0; ; attempt++)
             {
+                FileStream stream = null;
                 try
                 {
-                    return new FileStream(this.filename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    stream = new FileStream(this.filename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    stream.Lock(0, 1);
+                    return stream;
                 }
                 catch (IOException)
                 {
+                    if (stream != null) stream.Dispose();
                     if (attempt > 100) throw;
                     Thread.Sleep(20);
                 }
