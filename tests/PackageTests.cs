@@ -88,7 +88,7 @@ namespace Tests
             Assert.Contains(record, line => line.Contains("updateNewItemLineNo [\"AQ1\",\"D3\",\"3\"]"));
             Assert.Equal("502", row(new MSAccessDatabase(folder + "aqesttot.mdb"), "SELECT EAmt_Parts FROM QteTotal")["EAmt_Parts"]);
             Assert.Contains(record, line => line.Contains("setQuotePackageStatusFlag") && line.Contains("\\\"poID\\\":\\\"P1\\\""));
-            Assert.Contains(record, line => line.Contains("setQuotePackageStatusFlag") && line.Contains("\\\"draftItemId\\\":\\\"D3\\\""));
+            Assert.Contains(record, line => line.Contains("setQuotePackageStatusFlag") && line.Contains("\\\"draftItemId\\\":\\\"D3\\\",\\\"newStatusFlag\\\":\\\"P\\\""));
         }
 
         [Fact]
@@ -99,7 +99,7 @@ namespace Tests
             database.insert("INSERT INTO Quotations ([Sales Order Number], Registration, Make, Model, [Body Type], Colour, [VIN Number], [MF Date], [MF Year], Transmission, OwnersName, AssName, [Claim No]) "
                 + "VALUES ('SO1', 'O4B1', 'MAZDA', '3', 'HATCH', 'BLUE', 'VIN2', '05/2018', '2018', 'MAN', 'OWN', 'ASS', 'CL2')");
             database.insert("INSERT INTO [Quotation Parts] ([Sales Order Number], ItemNo, Qty, PartType, Description, List, PartNo, PTypeOfMarkup, PMarkupPercentage) VALUES "
-                + "('SO1', 1, 1, 'OEM', 'DOOR', 500, 'D1', 'ListEqualsCostPlusPercentage', '10'), ('SO1', 2, 1, 'OEM', 'MIRROR', 120, 'M1', '', '')");
+                + "('SO1', 1, 1, 'OEM', 'DOOR', 500, 'D1', 'ListEqualsCostPlusPercentage', '10'), ('SO1', 2, 1, 'OEM', 'MIRROR', 123456.78, 'M1', '', '')");
             database.insert("INSERT INTO Jobs (jobNo, QuoteNo) VALUES (9001, 'SO1')");
             database.insert("INSERT INTO Suppliers ([Supplier Number], [Supplier Name], Active) VALUES ('SUP1', 'Supplier One', 1), ('SUP2', 'Old Supplier', 0)");
             string markup = "\\'typeOfMarkup\\':\\'ListEqualsDealerList\\',\\'doesListPriceIncludeMarkup\\':\\'1\\',\\'markupPercentage\\':\\'0\\',\\'itemType\\':\\'AftM\\'";
@@ -109,12 +109,18 @@ namespace Tests
                 + "'partCost':'400','partRetail':'500','partNr':'D1','supplierInvNr':'INV1','partDescn':'{\\'accountCode\\':\\'SUP1\\',\\'supplierName\\':\\'Supplier One\\',\\'partDescn\\':\\'DOOR\\',\\'listPriceExtendedByQty\\':\\'500\\',\\'costPriceExtendedByQty\\':\\'400\\'}'}]}}"),
                 json("[{'quoteNr':'SO1','LineNo':'2','draftItemID_fPK':'OD2','insPartNr':'M1-NEW','insListPrice':'130','insMarkup':'0','QtyRequested':'1','partDescn':'{" + markup + ",\\'partDescn\\':\\'MIRROR NEW\\',\\'costPrice\\':\\'100\\'}'},"
                 + "{'quoteNr':'SO1','LineNo':'-1','draftItemID_fPK':'OD3','insPartNr':'Genuine','insListPrice':'5','insMarkup':'0','QtyRequested':'4','partDescn':'{" + markup + ",\\'partDescn\\':\\'CLIP\\',\\'costPrice\\':\\'3\\'}'}]"));
-            PCGenericTests.run("", "O4B1");
+            // A second O4B client, whose order is for a quote with no job.
+            string other = Env.folder("o4b2");
+            Env.database(other + "o4b.mdb", "o4b.sql").insert("INSERT INTO Quotations ([Sales Order Number]) VALUES ('SO2')");
+            Env.client("O4B2", PCGenericTests.config("11", other + "o4b.mdb"), null, json("{'SO2':{'POHeaderLines_V2':[{'poID':'P8','poNumber':'PO-8','quoteNr':'SO2','isCredit':'0'}],'PODataLines_V2':[]}}"));
+            PCGenericTests.run("", "O4B1", "O4B2");
+            Assert.Contains(Env.record("O4B2"), line => line.Contains("\\\"message\\\":\\\"noJob\\\""));
+            Assert.DoesNotContain(Env.record("O4B2"), line => line.Contains("PurchaseOrderSynced"));
 
             List<string> record = Env.record("O4B1");
             string send = record.Single(line => line.Contains("SendData"));
             Assert.Contains("\"VehMonth\":\"05\"", send);
-            Assert.Contains("\"Description\":\"MIRROR\"", send);
+            Assert.Contains("\"Description\":\"MIRROR\",\"TradePrice\":\"123456.78\"", send);
             Assert.Contains(record, line => line.Contains("accountsList") && line.Contains("SUP1") && !line.Contains("SUP2"));
 
             Assert.Equal("P9", row(database, "SELECT PItemNo FROM [Purchase Order] WHERE [Purchase Order Number] = 'PO-9'")["PItemNo"]);

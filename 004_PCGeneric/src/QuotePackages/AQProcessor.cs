@@ -1571,7 +1571,7 @@ VALUES
 			);
 
 			PCSoap.updateNewItemLineNo(hash, priceUpdate.draftItemId, res[0]["LnSeq"]);
-			addQuotePackageStatusFlag(null, priceUpdate.draftId, priceUpdate.draftItemId, getLineStatus(priceUpdate), priceUpdate.lastQuotePackageStatusFlag);
+			addQuotePackageStatusFlag(null, priceUpdate.draftId, priceUpdate.draftItemId, getLineStatus(priceUpdate.quoteNumber, res[0]["LnSeq"]), priceUpdate.lastQuotePackageStatusFlag);
 		}
 
 		public override void mergePriceUpdates()

@@ -22,6 +22,7 @@ namespace PCGeneric.QuotePackages
         {
             this.billTo = billTo;
             this.maxImages = maxImages;
+            this.database = "O4BDatabase" + hash;
 
             Database.add(this.database, new MSAccessDatabase(databasePath));
 
@@ -391,7 +392,7 @@ from [Quotations] q
 inner join [Jobs] j on j.QuoteNo = q.[Sales Order Number]
 where q.[Sales Order Number] = '{0}'";
             List<Dictionary<string, string>> rows = Database.select(this.database, sql, escapeSqlText(quoteNumber));
-            if (rows.Count == 1)
+            if (rows.Count == 1 && rows[0]["jobNo"] != "")
                 return rows[0]["jobNo"];
             else
                 return null;
