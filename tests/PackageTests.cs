@@ -48,7 +48,7 @@ namespace Tests
             new MSAccessDatabase(folder + "aqqte.mdb").insert("INSERT INTO ovd (Est_no, Job_no, Year, Vehicle, Model, Transmission, Color, Vin, Claim_no, Est_by, Owner, Rego) VALUES (5001, 7001, '05/2019', 'TOYOTA COROLLA SEDAN', 'ZRE182', 'AUTO', 'RED', 'VIN1', 'CL1', 'EST', 'OWNER', 'AQ001')");
             new MSAccessDatabase(folder + "aqqtet.mdb").insert("INSERT INTO qtet (Est_no, Part_cc, Part_cc_ln, Desp, Part_list, Adj_part_amt, Part_no, Part_Qty, Supp_no, Part_ord_status) VALUES "
                 + "(5001, 'Y', 1, 'BUMPER', 400, 400, 'B1', 1, '0', ''), (5001, 'Y', 2, 'GRILLE', 80, 80, 'G1', 1, '0', 'P')");
-            new MSAccessDatabase(folder + "aqesttot.mdb").insert("INSERT INTO QteTotal (EstNo, EAmt_Lbr, EAmt_FG, EAmt_Sub, EAmt_PM, EAmt_BM, AAmt_Lbr, AAmt_FG, AAmt_Sub, AAmt_PM, AAmt_BM) VALUES (5001, 100, 0, 0, 0, 0, 100, 0, 0, 0, 0)");
+            new MSAccessDatabase(folder + "aqesttot.mdb").insert("INSERT INTO QteTotal (EstNo, EAmt_Lbr, EAmt_FG, EAmt_Sub, EAmt_PM, EAmt_BM, AAmt_Lbr, AAmt_FG, AAmt_Sub, AAmt_PM, AAmt_BM) VALUES (5001, 100.3, 0, 0, 0, 0, 100, 0, 0, 0, 0)");
             new MSAccessDatabase(folder + "aqcred.mdb").insert("INSERT INTO CompanyDetails (CompanyCode, CompanyName, GLCode) VALUES ('AC1', 'Parts Co', 'GL1')");
             return folder + "aqqte.mdb";
         }
@@ -66,7 +66,15 @@ namespace Tests
                 + "'partDescn':'{\\'accountCode\\':\\'AC1\\',\\'supplierQuoteNr\\':\\'SQ1\\',\\'itemType\\':\\'OEM\\',\\'partDescn\\':\\'GRILLE NEW\\',\\'costPrice\\':\\'70\\',\\'lastQuotePackageStatusFlag\\':\\'P\\'}'},"
                 + "{'quoteNr':'5001','LineNo':'-1','draftID_fPK':'DR1','draftItemID_fPK':'D3','insPartNr':'CLIP','insListPrice':'5','insMarkup':'10','QtyRequested':'4',"
                 + "'partDescn':'{\\'accountCode\\':\\'AC1\\',\\'supplierQuoteNr\\':\\'SQ1\\',\\'itemType\\':\\'OEM\\',\\'partDescn\\':\\'CLIP\\',\\'costPrice\\':\\'3\\',\\'lastQuotePackageStatusFlag\\':\\'\\'}'}]"));
-            PCGenericTests.run("", "AQ1");
+            // A second AQ client, whose order has a part-received line of two before a received one.
+            string orderLine = "'quoteNr':'5001','dateReceived':'02/12/2026','supplierInvNr':'INV7','partRetail':'50','partDescn':'{\\'accountCode\\':\\'AC1\\',\\'supplierName\\':\\'Parts Co\\',\\'lastQuotePackageStatusFlag\\':\\'\\'";
+            Env.client("AQ2", PCGenericTests.config("2", aqFiles(Env.folder("aq2"))), null, json("{'5001':{'POHeaderLines_V2':[{'poID':'P2','poNumber':'PO200-1','poDate':'2026-12-01','quoteNr':'5001','isCredit':'0'}],"
+                + "'PODataLines_V2':[{'poID':'P2','LineNo':'1','qtyOrdered':'2','qtySupplied':'1','partCost':'10'," + orderLine + ",\\'draftItemID\\':\\'E1\\'}'},"
+                + "{'poID':'P2','LineNo':'2','qtyOrdered':'1','qtySupplied':'1','partCost':'20'," + orderLine + ",\\'draftItemID\\':\\'E2\\'}'}]}}"));
+            PCGenericTests.run("", "AQ1", "AQ2");
+            MSAccessDatabase partLog = new MSAccessDatabase(Env.dir + "aq2/AQPartLog.mdb");
+            Assert.Equal("20", row(partLog, "SELECT InvTot FROM PartLog WHERE TransType = 'ORD'")["InvTot"]);
+            Assert.Equal(new[] { "1", "20" }, row(partLog, "SELECT * FROM PartLog WHERE TransType = 'REC'").Where(column => column.Key == "OrdQty" || column.Key == "InvTot").Select(column => column.Value));
 
             List<string> record = Env.record("AQ1");
             string send = record.Single(line => line.Contains("SendData"));
@@ -86,9 +94,11 @@ namespace Tests
             Assert.Equal("G1-NEW", row(qtet, "SELECT Part_no FROM qtet WHERE LnSeq = 2")["Part_no"]);
             Assert.Equal("CLIP", row(qtet, "SELECT Desp FROM qtet WHERE LnSeq = 3")["Desp"]);
             Assert.Contains(record, line => line.Contains("updateNewItemLineNo [\"AQ1\",\"D3\",\"3\"]"));
-            Assert.Equal("502", row(new MSAccessDatabase(folder + "aqesttot.mdb"), "SELECT EAmt_Parts FROM QteTotal")["EAmt_Parts"]);
+            Dictionary<string, string> totals = row(new MSAccessDatabase(folder + "aqesttot.mdb"), "SELECT EAmt_Parts, EAmt_Tax1 FROM QteTotal");
+            Assert.Equal(new[] { "502", "602.3" }, new[] { totals["EAmt_Parts"], totals["EAmt_Tax1"] });
             Assert.Contains(record, line => line.Contains("setQuotePackageStatusFlag") && line.Contains("\\\"poID\\\":\\\"P1\\\""));
             Assert.Contains(record, line => line.Contains("setQuotePackageStatusFlag") && line.Contains("\\\"draftItemId\\\":\\\"D3\\\",\\\"newStatusFlag\\\":\\\"P\\\""));
+            Assert.DoesNotContain(record, line => line.Contains("\\\"draftID\\\":\\\"DR1\\\"") && line.Contains("\\\"D1\\\""));
         }
 
         [Fact]
@@ -109,10 +119,13 @@ namespace Tests
                 + "'partCost':'400','partRetail':'500','partNr':'D1','supplierInvNr':'INV1','partDescn':'{\\'accountCode\\':\\'SUP1\\',\\'supplierName\\':\\'Supplier One\\',\\'partDescn\\':\\'DOOR\\',\\'listPriceExtendedByQty\\':\\'500\\',\\'costPriceExtendedByQty\\':\\'400\\'}'}]}}"),
                 json("[{'quoteNr':'SO1','LineNo':'2','draftItemID_fPK':'OD2','insPartNr':'M1-NEW','insListPrice':'130','insMarkup':'0','QtyRequested':'1','partDescn':'{" + markup + ",\\'partDescn\\':\\'MIRROR NEW\\',\\'costPrice\\':\\'100\\'}'},"
                 + "{'quoteNr':'SO1','LineNo':'-1','draftItemID_fPK':'OD3','insPartNr':'Genuine','insListPrice':'5','insMarkup':'0','QtyRequested':'4','partDescn':'{" + markup + ",\\'partDescn\\':\\'CLIP\\',\\'costPrice\\':\\'3\\'}'}]"));
-            // A second O4B client, whose order is for a quote with no job.
+            // A second O4B client: an order for a quote with no job, and one whose line can't be written.
             string other = Env.folder("o4b2");
-            Env.database(other + "o4b.mdb", "o4b.sql").insert("INSERT INTO Quotations ([Sales Order Number]) VALUES ('SO2')");
-            Env.client("O4B2", PCGenericTests.config("11", other + "o4b.mdb"), null, json("{'SO2':{'POHeaderLines_V2':[{'poID':'P8','poNumber':'PO-8','quoteNr':'SO2','isCredit':'0'}],'PODataLines_V2':[]}}"));
+            MSAccessDatabase otherDatabase = Env.database(other + "o4b.mdb", "o4b.sql");
+            otherDatabase.insert("INSERT INTO Quotations ([Sales Order Number]) VALUES ('SO2'), ('SO3')");
+            otherDatabase.insert("INSERT INTO Jobs (jobNo, QuoteNo) VALUES (9003, 'SO3')");
+            Env.client("O4B2", PCGenericTests.config("11", other + "o4b.mdb"), null, json("{'SO2':{'POHeaderLines_V2':[{'poID':'P8','poNumber':'PO-8','quoteNr':'SO2','isCredit':'0'}],'PODataLines_V2':[]},"
+                + "'SO3':{'POHeaderLines_V2':[{'poID':'P7','poNumber':'PO-7','poDate':'2026-12-01','quoteNr':'SO3','isCredit':'0'}],'PODataLines_V2':[{'poID':'P7','quoteNr':'SO3','LineNo':'9','qtyOrdered':'1','qtySupplied':'0','partCost':'1','partDescn':'{\\'accountCode\\':\\'SUP1\\'}'}]}}"));
             PCGenericTests.run("", "O4B1", "O4B2");
             Assert.Contains(Env.record("O4B2"), line => line.Contains("\\\"message\\\":\\\"noJob\\\""));
             Assert.DoesNotContain(Env.record("O4B2"), line => line.Contains("PurchaseOrderSynced"));
@@ -147,20 +160,23 @@ namespace Tests
         [Fact]
         public void XMLSendsItsFilesAndArchivesThemWithoutOrderSteps()
         {
+            // A fresh folder without autosave and archive, then a second file of the same name.
             string folder = Env.folder("xml");
-            Directory.CreateDirectory(folder + "autosave");
-            Directory.CreateDirectory(folder + "archive");
             File.WriteAllText(folder + "a.xml", xml("X100"));
-            File.WriteAllText(folder + "autosave/b.xml", xml("X200"));
             File.WriteAllText(folder + "broken.xml", "<Assessment>");
             Env.client("XML1", PCGenericTests.config("9", folder.TrimEnd('/')));
+            PCGenericTests.run("", "XML1");
+            Assert.True(File.Exists(folder + "archive/a.xml"));
+            File.WriteAllText(folder + "a.xml", xml("X101"));
+            File.WriteAllText(folder + "autosave/b.xml", xml("X200"));
             PCGenericTests.run("", "XML1");
 
             List<string> record = Env.record("XML1");
             Assert.Contains(record, line => line.Contains("SendData") && line.Contains("\"QuoteNo\":\"X100\"") && line.Contains("\"VehMake\":\"SUBARU\"") && line.Contains("\"PartNR\":\"W1\""));
             Assert.Contains(record, line => line.Contains("SendData") && line.Contains("\"QuoteNo\":\"X200\""));
             Assert.DoesNotContain(record, line => line.Contains("fetchAllPriceUpdates"));
-            Assert.True(File.Exists(folder + "archive/a.xml") && File.Exists(folder + "archive/b.xml"));
+            Assert.Contains("X101", File.ReadAllText(folder + "archive/a.xml"));
+            Assert.True(File.Exists(folder + "archive/b.xml") && !File.Exists(folder + "a.xml"));
             Assert.True(File.Exists(folder + "broken.xml"));
         }
 
@@ -192,6 +208,8 @@ namespace Tests
             Env.config("[Application]\naqUseJobNumber=true\n");
             Assert.Equal("5001", rules.getEstNo("7001"));
             Assert.Throws<Exception>(() => rules.getEstNo("5001"));
+            Assert.True(rules.isQuoteNumberValid(new PCGeneric.Quote.BaseQuote("7001")));
+            Assert.False(rules.isQuoteNumberValid(new PCGeneric.Quote.BaseQuote("5001")));
         }
 
         static PriceUpdate priceUpdate(string accountCode, string supplierQuoteNumber, string partNumber, string itemType)
@@ -214,6 +232,7 @@ namespace Tests
 
             Assert.Equal("1", new CQPriceUpdate(priceUpdate("", "", "Reconditioned", "Used")).getPartType());
             Assert.Equal("2", new CQPriceUpdate(priceUpdate("", "", "W123", "Used")).getPartType());
+            Assert.Equal("2", new CQPriceUpdate(priceUpdate("", "", "W123", "ASoHd")).getPartType());
             Assert.Equal("0", new CQPriceUpdate(priceUpdate("", "", "W123", "AftM")).getPartType());
             Assert.Equal("3", new CQPriceUpdate(priceUpdate("", "", "W123", "other")).getPartType());
 

@@ -188,8 +188,8 @@ namespace PCGeneric
             if (str == null)
                 return str;
             // Each double quote shortens the allowed length by one, e.g. length 10 with two quotes
-            // keeps at most 8 characters.
-            var maxLength = length - countOccurences("\"", str);
+            // keeps at most 8 characters, and never fewer than none.
+            var maxLength = Math.Max(0, length - countOccurences("\"", str));
             if (str.Length > maxLength)
             {
                 return str.Substring(0, maxLength);

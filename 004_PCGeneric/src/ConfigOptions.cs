@@ -15,7 +15,7 @@ namespace PCGeneric
         [DomainAnnotation]
         public class Brilavel
         {
-            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.MULTIPLE_CHOICE, "http://soap1.brilavel.com.au/SoapServer/soapserver.php", "BrilaVel Server URL", "Holds the Url of the soap server.")]
+            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.MULTIPLE_CHOICE, "https://www.brilavel.com.au/SoapServer/soapserver.php", "BrilaVel Server URL", "Holds the Url of the soap server.")]
             [OptionAnnotation("http://server1.brilavel.com.au/SoapServer/soapserver.php")]
             [OptionAnnotation("http://soap1.brilavel.com.au/SoapServer/soapserver.php")]
             [OptionAnnotation("https://www.brilavel.com.au/SoapServer/soapserver.php")]

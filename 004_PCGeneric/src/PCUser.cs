@@ -143,16 +143,15 @@ namespace PCGeneric
                 // crosses midnight never matches and the off-peak interval is used.
                 if (DateTime.Now > lPeakStart && DateTime.Now < lPeakEnd)
                 {
-                    // Values under 2 are raised to 2. If parsing fails, TryParse leaves the int at
-                    // 0 and the else branch writes "0".
-                    if (Int32.TryParse(configData.ConfigIntervalPeak, out lIntervalAsInt) && lIntervalAsInt < 2)
+                    // Values under 2, and values that don't parse, are raised to 2.
+                    if (!Int32.TryParse(configData.ConfigIntervalPeak, out lIntervalAsInt) || lIntervalAsInt < 2)
                         lnextTime = "2";  //if HQ sets interval to less than 2 seconds, we crash, so sorry! we will set to 2 instead
                     else
                         lnextTime = lIntervalAsInt.ToString();
                 }
                 else
                 {
-                    if (Int32.TryParse(configData.ConfigIntervalOff, out lIntervalAsInt) && lIntervalAsInt < 2)
+                    if (!Int32.TryParse(configData.ConfigIntervalOff, out lIntervalAsInt) || lIntervalAsInt < 2)
                         lnextTime = "2";  //if HQ sets interval to less than 2 seconds, we crash, so sorry! we will set to 2 instead
                     else
                         lnextTime = lIntervalAsInt.ToString();

@@ -40,7 +40,7 @@ namespace VQStoPC
         [DomainAnnotation]
         public class Brilavel
         {
-            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.URL, "http://soap1.brilavel.com.au/SoapServer/soapserver.php", "BrilaVel Server URL", "Holds the Url of the soap server.")]
+            [ConfigurationAnnotation(ConfigurationAnnotation.ConfigType.URL, "https://www.brilavel.com.au/SoapServer/soapserver.php", "BrilaVel Server URL", "Holds the Url of the soap server.")]
             [OptionAnnotation("https://www.brilavel.com.au/SoapServer/soapserver.php")]
             [OptionAnnotation("http://server1.brilavel.com.au/SoapServer/soapserver.php")]
             [OptionAnnotation("http://sandbox1.brilavel.com.au/SoapServer/soapserver.php")]

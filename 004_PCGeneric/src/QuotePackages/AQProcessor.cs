@@ -129,10 +129,13 @@ namespace PCGeneric.QuotePackages
                             FROM ovd
                             WHERE ovd.Est_no={0};";
 
+			String estNo;
+			try { estNo = getEstNo(quote.getQuoteNumber()); } catch (Exception) { return false; }
+
 			List<Dictionary<String, String>> result = Database.select(
 				AQQTEDatabase,
 				sql,
-				getEstNo(quote.getQuoteNumber())
+				estNo
 			);
 
 			return result.Count != 0;
@@ -624,7 +627,7 @@ GROUP BY p.TransType, dd.myDate ";
 				{
 					purchaseOrderInvoiceCount += 1;
 					purchaseOrderLineCount += int.Parse(dataLine.qtyOrdered);
-					totalCost += double.Parse(dataLine.partCost);
+					totalCost += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
 
 					if (!supplierInvoiceNumberList.Contains(dataLine.supplierCreditNr)) supplierInvoiceNumberList.Add(dataLine.supplierCreditNr);
 				}
@@ -688,13 +691,13 @@ GROUP BY p.TransType, dd.myDate ";
 					purchaseOrderLineCount += int.Parse(dataLine.qtyOrdered);
 					purchaseOrderReceivedLineCount += int.Parse(dataLine.qtySupplied);
 
-					if (purchaseOrderLineCount <= purchaseOrderReceivedLineCount)
+					if (int.Parse(dataLine.qtyOrdered) <= int.Parse(dataLine.qtySupplied))
 					{
 						purchaseOrderReceivedInvoiceCount += 1;
-						totalCostReceived += double.Parse(dataLine.partCost);
+						totalCostReceived += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
 					}
 
-					totalCost += double.Parse(dataLine.partCost);
+					totalCost += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
 
 					if (!supplierInvoiceNumberList.Contains(dataLine.supplierInvNr)) supplierInvoiceNumberList.Add(dataLine.supplierInvNr);
 				}
@@ -995,6 +998,7 @@ VALUES
 
 				filteredStatusUpdates.Add(status);
 			}
+			statusUpdates.Clear();
 
 			if (filteredStatusUpdates.Count == 0) return;
 
@@ -1307,7 +1311,7 @@ WHERE Est_no = {0} and LnSeq = {1}";
 
 		protected String roundCurrency(double number)
 		{
-			return ((int)(number * 100) / 100.0d).ToString();
+			return (Math.Round(number * 100, MidpointRounding.AwayFromZero) / 100.0d).ToString();
 		}
 
 		protected void updatePriceRollupsInAQ(String quoteNumber)

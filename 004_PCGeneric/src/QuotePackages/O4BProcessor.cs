@@ -354,6 +354,7 @@ where [Sales Order Number] = '{0}';";
                                 writePurchaseOrderHeaderUpdate(jobId, header, poDataLines[header.poID]);
                             }
 
+                            bool linesWritten = true;
                             foreach (EvviLia.BrilavelService.PurchaseOrderData_V2 dataLine in poDataLines[header.poID])
                             {
                               try
@@ -370,11 +371,12 @@ where [Sales Order Number] = '{0}';";
                               catch (Exception e)
                               {
                                   Debug.writeLine("Exception: " + e.ToString(), ErrorLevel.Error, ErrorType.Data, e);
+                                  linesWritten = false;
                               }
                             }
 
-                            // Mark as Write Complete
-                            EvviLia.PCSoap.purchaseOrderSynced(this.hash, header.quoteNr);
+                            // Mark as Write Complete, unless a line failed and must be written again
+                            if (linesWritten) EvviLia.PCSoap.purchaseOrderSynced(this.hash, header.quoteNr);
                         }
                     }
                 }
@@ -509,6 +511,7 @@ null, '{5}');";
             Dictionary<string, string> partDescription = JSON.decode<Dictionary<string, string>>(dataLine.partDescn);
             double ListPriceExtendedByQty = double.Parse(partDescription["listPriceExtendedByQty"]);
             double CostPriceExtendedByQty = double.Parse(partDescription["costPriceExtendedByQty"]);
+            if (CostPriceExtendedByQty == 0) return "0";
             string output = Math.Round((ListPriceExtendedByQty - CostPriceExtendedByQty) / CostPriceExtendedByQty,2).ToString();
             return output;
         }

@@ -34,12 +34,13 @@ namespace PCGeneric.QuotePackages
             Create path if not exists, otherwise will fail to DBConnect
              */
             DirectoryInfo hasDir = new DirectoryInfo(baseDirectory);
-            // Only the base folder is created. The autosave and archive folders must already
-            // exist, or listing and moving files will throw.
+            // The autosave and archive folders are created too, as listing and moving files need them.
             if (hasDir.Exists == false)
             {
                 hasDir.Create();
             }
+            Directory.CreateDirectory(autoSavePath);
+            Directory.CreateDirectory(archivePath);
         }
 
         public override List<BaseQuote> getQuotesToUpdate()
@@ -77,8 +78,8 @@ namespace PCGeneric.QuotePackages
                     FileInfo file = new FileInfo(quote.getPath());
 
                     // archivePath already ends with a separator, so the path gets a second one. An
-                    // existing file of the same name makes the move fail, and the failure is only
-                    // logged.
+                    // archived file of the same name is replaced, because MoveTo will not overwrite.
+                    File.Delete(archivePath + Path.DirectorySeparatorChar + file.Name);
                     file.MoveTo(archivePath + Path.DirectorySeparatorChar + file.Name);
                 }
                 catch (Exception e)

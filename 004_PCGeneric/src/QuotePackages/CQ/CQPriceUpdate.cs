@@ -72,6 +72,8 @@ namespace PCGeneric.QuotePackages.CQ
                     {
                         case("Used"):
                             return partTypeMap["Used"];
+                        case("ASoHd"):
+                            return partTypeMap["Used"];
                         case("AftM"):
                             return partTypeMap["Aftermarket"];
                         case("Reco"):

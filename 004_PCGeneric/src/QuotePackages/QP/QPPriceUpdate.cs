@@ -38,7 +38,8 @@ namespace PCGeneric.QuotePackages.QP
             double listPriceAsDouble = double.Parse(listPrice);
 
             string quantityRequested = this.quantityRequested;
-            double qtyRequestedAsDouble = double.Parse(quantityRequested);
+            double qtyRequestedAsDouble;
+            double.TryParse(quantityRequested, out qtyRequestedAsDouble);
 
             return Math.Round(listPriceAsDouble * (markupPercentageAsDouble / 100), 2).ToString();
         }
