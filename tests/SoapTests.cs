@@ -29,7 +29,7 @@ namespace Tests
                 + part("BUMPER FRONT", "52119-02999", "420.50") + "\r\n" + part("HEADLAMP LH", "81150-0Z123", "199.00") + "\r\n");
             File.WriteAllText(vqs + "1002.bms", "0102QUOTE_ID 1002\r\n" + part("BONNET", "53301", "300.00") + "\r\n");
             Env.config("[Application]\npathToVQSfileOutputDirectory=" + vqs + "\npathToVQSImagesDirectory=" + vqs + "Images\n"
-                + "pathToWebtrim3rdPartyDirectory=" + webtrim + "\nmagicVQSPictureOffset=100\n[Brilavel]\nclientHash=" + clientHash + "\nmaxImages=10\n");
+                + "pathToWebtrim3rdPartyDirectory=" + webtrim.TrimEnd('/') + "\nmagicVQSPictureOffset=100\n[Brilavel]\nclientHash=" + clientHash + "\nmaxImages=10\n");
 
             new VQStoPCClass().process();
 

@@ -115,7 +115,7 @@ namespace VQStoPC
                 try
                 {
                     Debug.writeLine("Moving file to Webtrim", ErrorLevel.info);
-                    string movedTo = pathToWebtrim3rdParty + info.Name;
+                    string movedTo = Path.Combine(pathToWebtrim3rdParty, info.Name);
                     FileInfo vqsTmpFileInfo = new FileInfo(movedTo);
                     // An older import with the same name is replaced, because MoveTo will not
                     // overwrite.
