@@ -21,7 +21,8 @@ namespace EvviLia {
 			// The looked-up value overwrites the static default. From then on the fallback for any
 			// later rebuild is whatever was read here.
 			evviLiaUrl = Config.get("Brilavel", "soapUrl", evviLiaUrl);
-			BasicHttpBinding binding = new BasicHttpBinding();
+			// An https address takes transport security; the binding refuses it otherwise.
+			BasicHttpBinding binding = new BasicHttpBinding(evviLiaUrl.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
 			
 			// Each limit is 33554432 bytes, which is 32 MiB (32 × 1024 × 1024). The binding
 			// defaults are far smaller, and large replies such as order data would otherwise be
@@ -50,9 +51,8 @@ namespace EvviLia {
 				
 				// Dispatch is on the runtime type's full name. Renaming or moving these types to
 				// another namespace silently drops them to the default ToString() branch. A null
-				// argument throws NullReferenceException here, and because logging runs inside
-				// each wrapper's try block, that aborts the call before it is made.
-				switch(argument.GetType().ToString()){
+				// argument goes to the default branch and is logged as empty.
+				switch(argument == null ? "" : argument.GetType().ToString()){
 					case "System.String[]":
 						string[] passStrings = (string[])argument;
 						for (int i = 0; i < passStrings.Length; i++){
@@ -100,7 +100,7 @@ namespace EvviLia {
 						default:
 							// For uploadImage this writes the whole image content into the log
 							// line, both on the call and on a failure.
-							retVal = retVal + " " + argument.ToString();
+							retVal = retVal + " " + argument;
 						break;
 				}
 			}
@@ -269,16 +269,15 @@ namespace EvviLia {
         }
         
         /// <summary>
-        /// Lazily builds the shared client on first use and reuses it for every later call. Nothing
-        /// here resets the field, so a client whose channel has faulted stays cached and later
-        /// calls go through it too.
+        /// Lazily builds the shared client on first use and reuses it for every later call. A
+        /// client whose channel has faulted is built again.
         /// </summary>
         protected static brilavelPortTypeClient use{
             get {
                 // createEvviLia assigns the static field as well as returning it, so only the
                 // first access creates a client. The check is not locked, so two threads arriving
                 // together can each build one, and the last assignment wins.
-                if(soap == null) return createEvviLia();
+                if(soap == null || soap.State == CommunicationState.Faulted) return createEvviLia();
                 else return soap;
             }
         }
@@ -286,7 +285,7 @@ namespace EvviLia {
 		/// <summary>
 		/// Fallback endpoint, used only when the config lookup supplies no other value.
 		/// </summary>
-		protected static string evviLiaUrl = "http://soap1.ordergateway.example/SoapServer/soapserver.php";
+		protected static string evviLiaUrl = "https://soap1.ordergateway.example/SoapServer/soapserver.php";
         
         protected static brilavelPortTypeClient soap = null;
     }
