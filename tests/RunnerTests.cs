@@ -101,11 +101,16 @@ namespace Tests
             File.WriteAllText(version + "data.txt", "data");
             Env.folder("programs1");
             File.WriteAllText(Env.dir + "program.ver", "0");
-            Env.config("[Application]\nupdateUrl=http://127.0.0.1:" + Env.updatePort + "/\n[Update]\nsleepInterval=0\n");
-
+            // The first cycle can't reach the update server; a later one can.
+            Env.config("[Application]\nupdateUrl=http://127.0.0.1:1/\n[Update]\nsleepInterval=100\n");
             Update update = new Update(null);
+            Thread thread = new Thread(update.process);
+            thread.Start();
+            Thread.Sleep(500);
+            Env.config("[Application]\nupdateUrl=http://127.0.0.1:" + Env.updatePort + "/\n[Update]\nsleepInterval=100\n");
+            for (int wait = 0; wait < 100 && !update.hasRunOnce(); wait++) Thread.Sleep(100);
             update.stop();
-            update.process();
+            Assert.True(thread.Join(5000));
 
             Assert.Equal(1.0, update.getVersion());
             Assert.Equal("data", File.ReadAllText(Env.dir + "programs1/data.txt"));

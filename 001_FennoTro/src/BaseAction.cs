@@ -55,7 +55,8 @@ namespace FennoTro
                 return;
             }
 
-            
+            if (this.process != null) this.process.Dispose();
+            this.process = null;
 
             ProcessStartInfo pStartInfo = new ProcessStartInfo(this.executable);
 

@@ -332,6 +332,8 @@ namespace FennoTro
                 {
                     Debug.writeLine("Argument " + i + ": " + arguments[i].ToString(), ErrorLevel.emergency, EVVOVANTools.ErrorType.database);
                 }
+                // An unknown database is answered empty by the caller; any other failure must not run the raw query.
+                if (Database.has(name)) throw;
                 return query;
             }
         }

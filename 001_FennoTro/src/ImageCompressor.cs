@@ -66,8 +66,10 @@ namespace FennoTro
 
         public static String compressImageToString(FileInfo fileInfo)
         {
-            Image image = compressImageToImage(fileInfo);
-            return stringEncodeImage(image);
+            using (Image image = compressImageToImage(fileInfo))
+            {
+                return stringEncodeImage(image);
+            }
         }
 
         protected static Image performCompress(FileInfo fileInfo)
@@ -85,7 +87,10 @@ namespace FennoTro
                 + (fileInfo.Length / 1024) + "KByte",
                 EVVOVANTools.ErrorLevel.verbose);
 
-            return resizeImage(im);
+            // A resized copy is new, so the loaded image is released here.
+            Image resized = resizeImage(im);
+            if (resized != im) im.Dispose();
+            return resized;
         }
 
         protected static String stringEncodeImage(Image image)

@@ -24,7 +24,7 @@ namespace FennoTro
 
         protected bool isActive = true;
 
-        protected bool started = true;
+        protected bool started = false;
 
         public Runner()
         {
@@ -82,11 +82,14 @@ namespace FennoTro
                 pStartInfo.UseShellExecute = false;
                 pStartInfo.RedirectStandardInput = true;
 
-                Process process = Process.Start(pStartInfo);
-                process.WaitForExit();
+                using (Process process = Process.Start(pStartInfo))
+                {
+                    process.WaitForExit();
+                }
             }
             catch(Exception e)
             {
+                EVVOVANTools.Debug.writeLine("Patching config failed", EVVOVANTools.ErrorLevel.emergency, e);
             }
         }
 

@@ -207,9 +207,10 @@ namespace FennoTro
             {
                 this.checkVersionDirectory(version);
 
-                BinaryWriter bw = new BinaryWriter(new FileStream(filename, FileMode.Create));
-                bw.Write(inflated);
-                bw.Close();
+                using (BinaryWriter bw = new BinaryWriter(new FileStream(filename, FileMode.Create)))
+                {
+                    bw.Write(inflated);
+                }
             }
             catch(Exception e)
             {
@@ -267,37 +268,45 @@ namespace FennoTro
             {
                 do
                 {
-                    // lets get config file
-                    EVVOVANTools.Config.read();
-
-                    double currentVersion = this.getLatestVersion();
-                    double version = this.getVersion();
-
-                    EVVOVANTools.Debug.writeLine("Update Version Check (Current,Latest): '" + version.ToString() + "'  '" + currentVersion.ToString() + "'", EVVOVANTools.ErrorLevel.normal);
-                    if (currentVersion > version)
+                    try
                     {
-                        EVVOVANTools.Debug.writeLine("Beginning Update", EVVOVANTools.ErrorLevel.normal);
+                        // lets get config file
+                        EVVOVANTools.Config.read();
 
-                        bool downloaded = this.downloadEVVOVANUpdate(currentVersion);
+                        double currentVersion = this.getLatestVersion();
+                        double version = this.getVersion();
 
-                        if (downloaded)
+                        EVVOVANTools.Debug.writeLine("Update Version Check (Current,Latest): '" + version.ToString() + "'  '" + currentVersion.ToString() + "'", EVVOVANTools.ErrorLevel.normal);
+                        if (currentVersion > version)
                         {
-                            // AFTER WE HAVE DONE THIS WE NEED TO RESTART THE PROCESS
+                            EVVOVANTools.Debug.writeLine("Beginning Update", EVVOVANTools.ErrorLevel.normal);
 
-                            if (launcher != null)
+                            bool downloaded = this.downloadEVVOVANUpdate(currentVersion);
+
+                            if (downloaded)
                             {
-                                launcher.stopProcess();
-                            }
+                                // AFTER WE HAVE DONE THIS WE NEED TO RESTART THE PROCESS
 
-                            this.swapEVVOVANVersion(currentVersion);
+                                if (launcher != null)
+                                {
+                                    launcher.stopProcess();
+                                }
 
-                            if (launcher != null)
-                            {
-                                launcher.startProcess(true);
+                                this.swapEVVOVANVersion(currentVersion);
+
+                                if (launcher != null)
+                                {
+                                    launcher.startProcess(true);
+                                }
                             }
                         }
+                        this.hasRunOneCycle = true;
                     }
-                    this.hasRunOneCycle = true;
+                    catch (Exception ex)
+                    {
+                        // One failed cycle is logged and the next one tries again.
+                        EVVOVANTools.Debug.writeLine("Update cycle has failed", EVVOVANTools.ErrorLevel.emergency, ex);
+                    }
 
                     int sleepInterval = EVVOVANTools.Config.get("Update", "sleepInterval", this.sleepInterval);
                     System.Threading.Thread.Sleep(sleepInterval);
