@@ -99,21 +99,21 @@ namespace Tests
             string version = Env.folder("versions/1");
             File.WriteAllText(version + "ServiceRunner.ini", "[Application]\n");
             File.WriteAllText(version + "data.txt", "data");
-            Env.folder("programs1");
+            Env.folder("installed1");
             File.WriteAllText(Env.dir + "program.ver", "0");
-            // The first cycle can't reach the update server; a later one can.
+            // The first cycle can't reach the update server; a later one can, and installs into versionDirectory.
             Env.config("[Application]\nupdateUrl=http://127.0.0.1:1/\n[Update]\nsleepInterval=100\n");
             Update update = new Update(null);
             Thread thread = new Thread(update.process);
             thread.Start();
             Thread.Sleep(500);
-            Env.config("[Application]\nupdateUrl=http://127.0.0.1:" + Env.updatePort + "/\n[Update]\nsleepInterval=100\n");
+            Env.config("[Application]\nupdateUrl=http://127.0.0.1:" + Env.updatePort + "/\nversionDirectory=installed\n[Update]\nsleepInterval=100\n");
             for (int wait = 0; wait < 100 && !update.hasRunOnce(); wait++) Thread.Sleep(100);
             update.stop();
             Assert.True(thread.Join(5000));
 
             Assert.Equal(1.0, update.getVersion());
-            Assert.Equal("data", File.ReadAllText(Env.dir + "programs1/data.txt"));
+            Assert.Equal("data", File.ReadAllText(Env.dir + "installed1/data.txt"));
             Assert.True(update.hasRunOnce());
         }
 
