@@ -691,13 +691,14 @@ GROUP BY p.TransType, dd.myDate ";
 					purchaseOrderLineCount += int.Parse(dataLine.qtyOrdered);
 					purchaseOrderReceivedLineCount += int.Parse(dataLine.qtySupplied);
 
+					double lineCost = double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
 					if (int.Parse(dataLine.qtyOrdered) <= int.Parse(dataLine.qtySupplied))
 					{
 						purchaseOrderReceivedInvoiceCount += 1;
-						totalCostReceived += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
+						totalCostReceived += lineCost;
 					}
 
-					totalCost += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
+					totalCost += lineCost;
 
 					if (!supplierInvoiceNumberList.Contains(dataLine.supplierInvNr)) supplierInvoiceNumberList.Add(dataLine.supplierInvNr);
 				}
