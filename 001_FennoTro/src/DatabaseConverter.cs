@@ -77,11 +77,11 @@ namespace FennoTro
 
             foreach (string key in row.Keys)
             {
-                string son=row[key];
+                string value=row[key];
                 // Quotes are doubled; a backslash is an ordinary character in the target's SQL and
                 // stays as it is. For example, a\'b becomes a\''b.
-                son = son.Replace("'", "''");
-                values.Add(son);
+                value = value.Replace("'", "''");
+                values.Add(value);
             }
 
             return values;
