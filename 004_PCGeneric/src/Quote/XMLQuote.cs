@@ -108,8 +108,8 @@ namespace PCGeneric.Quote
         {
             List<DataLines> data = new List<DataLines>();
 
-            XmlNodeList modelNodes = xmlDocument.GetElementsByTagName("Part");
-            foreach (XmlNode node in modelNodes)
+            XmlNodeList partNodes = xmlDocument.GetElementsByTagName("Part");
+            foreach (XmlNode node in partNodes)
             {
                 // Only Part elements of type ValidPartType become lines; each one becomes one
                 // DataLines entry even if none of its children match.
