@@ -97,7 +97,7 @@ namespace PCGeneric
         /// <summary>
         /// Sentinel import id from sendData that marks a rejected import.
         /// </summary>
-        public const int id = -1;
+        public const int failedImportId = -1;
         public bool sendQuote(Quote.BaseQuote quote, string filterPattern)
         {
             if (!isQuoteNumberValid(quote))
@@ -108,7 +108,7 @@ namespace PCGeneric
             // Images are sent only after this succeeds, because each upload is tied to the
             // returned import id.
             var importId = PCSoap.sendData(hash, header, data);
-            if (importId == id)
+            if (importId == failedImportId)
             {
                 Debug.writeLine("Import has failed for quote '" + quote.getQuoteNumber() + "'", ErrorLevel.Alert);
                 return false;

@@ -223,25 +223,25 @@ namespace PCGeneric
                 // not listed falls back to PPG.
                 switch (quotePackage)
                 {
-                    case 2:
+                    case AQProcessor.id:
                         filterPattern = configData.ReserveSetting3;
                         // A missing or non-numeric setting4 keeps the default of 999 images.
                         try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { }
                         processor = new PCGeneric.QuotePackages.AQProcessor(hash, databasePath, imagesPath, maxImages); break;
-                    case 7:
+                    case QPProcessor.id:
                         filterPattern = configData.ReserveSetting3;
                         try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { }
                         processor = new PCGeneric.QuotePackages.QPProcessor(hash, databasePath, imagesPath, maxImages); break;
-                    case 8:
+                    case VQSIGENProcessor.id:
                         filterPattern = configData.ReserveSetting3;
                         try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { }
                         processor = new PCGeneric.QuotePackages.VQSIGENProcessor(hash, databasePath, imagesPath, maxImages);break;
-                    case 9: filterPattern = configData.ReserveSetting1; try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.XMLProcessor(hash, databasePath); break;
+                    case XMLProcessor.id: filterPattern = configData.ReserveSetting1; try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.XMLProcessor(hash, databasePath); break;
                     // O4B gets its filter through the constructor, so filterPattern stays null for
                     // processQuoteRequest.
-                    case 11: string filter = configData.ReserveSetting1; try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.O4BProcessor(hash, databasePath, filter, maxImages); break;
+                    case O4BProcessor.id: string filter = configData.ReserveSetting1; try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.O4BProcessor(hash, databasePath, filter, maxImages); break;
                     // CQ gets settings 1 to 3 directly and filterPattern stays null.
-                    case 17: try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.CQProcessor(hash, databasePath, configData.ReserveSetting1, configData.ReserveSetting2, configData.ReserveSetting3, maxImages); break;
+                    case CQProcessor.id: try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.CQProcessor(hash, databasePath, configData.ReserveSetting1, configData.ReserveSetting2, configData.ReserveSetting3, maxImages); break;
                     default: filterPattern = configData.ReserveSetting1; try { maxImages = Int32.Parse(configData.ReserveSetting4); } catch (Exception ex) { } processor = new PCGeneric.QuotePackages.PPGProcessor(hash, databasePath, imagesPath, maxImages); break;
                 }
                 updateServiceRunnerConfig(configData);
