@@ -134,7 +134,6 @@ namespace FennoTro
             // The pipe name is quoted so the runner gets it as a single argument even if it
             // contains spaces.
             startInfo.Arguments = "\""+pipeName+"\"";
-            string name = Assembly.GetExecutingAssembly().Location;
             
             startInfo.WorkingDirectory = versionDirectory;
 

@@ -371,8 +371,7 @@ WHERE Est_no = {0} AND Part_cc = 'Y';";
 				dataLine.AddlQuoteNo = cleanString(result["Supp_no"]);
 				dataLine.LineQty = cleanString(result["Part_Qty"]);
 				dataLine.ItemType = cleanString(result["ItemType"]);
-				String desc = cleanString(result["Desp"]);
-				dataLine.Description = desc;
+				dataLine.Description = cleanString(result["Desp"]);
 				dataLine.TradePrice = cleanString(result["Part_list"]);
 				dataLine.PartNR = cleanString(result["Part_no"]);
 

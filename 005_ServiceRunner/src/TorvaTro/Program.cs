@@ -13,17 +13,15 @@ namespace TorvaTro {
 
 			//Check if this is the only copy of the program
 			Mutex mutex = new Mutex();
-			bool take = mutex.singleProgramOwnershipCheck();
-			if (!take) {
+			if (!mutex.singleProgramOwnershipCheck()) {
 				return;
 			}
 			// The finally below releases the mutex only after this check succeeded, so an instance
 			// that lost the check exits without releasing a mutex it never held.
 			try {
 				Debug.writeLine("Running Starting", ErrorLevel.light);
-				take = args.Length != 0;
 				//If the args are 0 then just run this as a normal program so the developer can debug
-				if (!take) {
+				if (args.Length == 0) {
 					// Zero arguments means no pipe name, so the runner runs standalone for
 					// debugging.
 					Debug.writeLine("No Communication file provided, In manual communication mode", ErrorLevel.heavy);
@@ -31,10 +29,9 @@ namespace TorvaTro {
 					runner.run();
 				} else {
 					//Now check to see if there is only one parameter, this will be a named pipe name
-					take = args.Length == 1;
 					// With two or more arguments no runner is started, and the program logs
 					// "Runner Ended" and exits without any processing.
-					if (take) {
+					if (args.Length == 1) {
 						Debug.writeLine("Communication Pipe provided '" + args[0] + "'", ErrorLevel.light);
 						Runner runner = new Runner(args[0]);
 						runner.run();

@@ -37,10 +37,6 @@ namespace PCGeneric.QuotePackages.QP
             string listPrice = this.insurerListPrice;
             double listPriceAsDouble = double.Parse(listPrice);
 
-            string quantityRequested = this.quantityRequested;
-            double qtyRequestedAsDouble;
-            double.TryParse(quantityRequested, out qtyRequestedAsDouble);
-
             return Math.Round(listPriceAsDouble * (markupPercentageAsDouble / 100), 2).ToString();
         }
     }
